@@ -116,7 +116,7 @@ namespace VelbeDor.Updater
             var temp = unzipTemp(appName, location);
 
 
-            if (!File.Exists(Path.Combine(temp, "manifest.xml")))
+            if (!File.Exists(Path.Combine(temp, "Manifest.xml")))
             {
                 throw new FileNotFoundException("The manifest file XML is missing! Temp: "+temp);
             }

@@ -28,7 +28,10 @@ namespace VelbeDor.Updater
             Controller.ReportBack = Properties.Settings.Default.ReportBack;
             // Starts in service mode whenever there is no interactive session. The switches
             // checked next can turn this flag off.
-            Controller.Service = !Environment.UserInteractive;
+            // Mono's UserInteractive is always false: there a process counts as interactive in its
+            // default AppDomain (mono-service runs services in another one).
+            bool interactive = Environment.UserInteractive || (Type.GetType("Mono.Runtime") != null && AppDomain.CurrentDomain.IsDefaultAppDomain());
+            Controller.Service = !interactive;
             Controller.OriginalArgs = args;
             var settings = new VELBEDORUpdaterSettings();
             // Any of these switches clears Controller.Service. The host chosen below depends on
@@ -110,7 +113,7 @@ namespace VelbeDor.Updater
                 settings.NeedsShutdownTimer = false;
             // Even when a switch above cleared Controller.Service, a non-interactive process still
             // runs under ServiceBase.
-            if (Environment.UserInteractive)
+            if (interactive)
             {
                 var f = new VelbeDorUpdater(settings);
                 if (args.Any(a => a.ToUpper() == "-MIN"))

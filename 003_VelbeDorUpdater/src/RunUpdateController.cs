@@ -462,8 +462,8 @@ namespace VelbeDor.Updater
             {
                 if (File.Exists(newPath))
                 {
-                    // Save the settings for restoration after new file.
-                    _acls = File.GetAccessControl(newPath);
+                    // Save the settings for restoration after new file. Mono has no file ACLs.
+                    try { _acls = File.GetAccessControl(newPath); } catch (PlatformNotSupportedException) { }
                     // Make there aren't other read-only/hidden options for this file which blocks updated.
                     File.SetAttributes(newPath, FileAttributes.Normal);
                     File.Delete(newPath);

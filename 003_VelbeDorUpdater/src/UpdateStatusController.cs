@@ -21,8 +21,8 @@ namespace VelbeDor.Updater
                     return;
                 }
                 Controller.AddToLog("Reporting " + (success ? "success" : "failure"));
-                EndpointAddress toEndpoint = new EndpointAddress(buildUrl("status-service.example", true));
-                var client = new ApplicationStatusSoapClient(getBasicHttpBinding(true), toEndpoint);
+                EndpointAddress toEndpoint = new EndpointAddress(buildUrl(Properties.Settings.Default.StatusServer, Properties.Settings.Default.StatusSecure));
+                var client = new ApplicationStatusSoapClient(getBasicHttpBinding(Properties.Settings.Default.StatusSecure), toEndpoint);
                 // Built from the OS version, then "(domain/user)", with "-Windows Service"
                 // appended for service runs.
                 var oss = Environment.OSVersion.ToString() + "(" + Environment.UserDomainName + "/" + Environment.UserName + ")";

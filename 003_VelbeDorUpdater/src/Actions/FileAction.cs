@@ -44,7 +44,9 @@ namespace VelbeDor.Updater.Actions
 			{
 				throw new ArgumentException("An update file path cannot have more than one parent folder level reference, for security reasons.");
 			}
-			if (aNew.Path.ToUpper().Contains(Environment.GetFolderPath(Environment.SpecialFolder.Windows).ToUpper()))
+			string windowsFolder = Environment.GetFolderPath(Environment.SpecialFolder.Windows);
+			// Under Mono there is no Windows folder: the empty name would match every path.
+			if (windowsFolder.Length > 0 && aNew.Path.ToUpper().Contains(windowsFolder.ToUpper()))
 			{
 				throw new ArgumentException("An update file path cannot update the windows folder!");
 			}
@@ -197,6 +199,8 @@ namespace VelbeDor.Updater.Actions
 				}
 				File.Move(SourcePath, Path);
 
+				try
+				{
 				if (fs != null)
 				{
 					File.SetAccessControl(Path, fs);
@@ -206,6 +210,11 @@ namespace VelbeDor.Updater.Actions
 					fs = File.GetAccessControl(Path);
 					fs.AddAccessRule(new FileSystemAccessRule(new SecurityIdentifier(WellKnownSidType.WorldSid, null), FileSystemRights.ReadAndExecute, AccessControlType.Allow));
 					File.SetAccessControl(Path, fs);
+				}
+				}
+				catch (PlatformNotSupportedException)
+				{
+					// Mono has no file ACLs: the file keeps the permissions it was created with.
 				}
 
 				Controller.AddToLog(this.ToString() + ": SUCCESS");
@@ -244,7 +253,15 @@ namespace VelbeDor.Updater.Actions
 			{
 				return null;
 			}
-			FileSecurity secInfo = File.GetAccessControl(Path);
+			FileSecurity secInfo;
+			try
+			{
+				secInfo = File.GetAccessControl(Path);
+			}
+			catch (PlatformNotSupportedException)
+			{
+				return null;
+			}
 
 			FileSecurity iSec = new FileSecurity();
 
