@@ -351,7 +351,8 @@ namespace VelbeDor.Updater
                     }
                     parentId = info.InheritedFromUniqueProcessId.ToInt32();
                 }
-                return parentId > 0 ? Process.GetProcessById(parentId) : null;
+                // On Linux a parent that has ended leaves its children to pid 1.
+                return parentId > 1 ? Process.GetProcessById(parentId) : null;
             }
             catch (Exception)
             {
@@ -360,7 +361,8 @@ namespace VelbeDor.Updater
         }
 
         /// <summary>
-        /// Throws System.TimeoutException when the process outlives the wait.
+        /// Throws System.TimeoutException when the process outlives the wait. It polls, since Mono
+        /// cannot wait for a process that it did not start.
         /// </summary>
         internal static void WaitForParent(int seconds, int pid)
         {
@@ -373,9 +375,14 @@ namespace VelbeDor.Updater
             {
                 return;
             }
-            if (!parent.WaitForExit(seconds * 1000))
+            DateTime deadline = DateTime.Now.AddSeconds(seconds);
+            while (!parent.HasExited)
             {
-                throw new System.TimeoutException("The parent process " + pid.ToString() + " did not exit within " + seconds.ToString() + " seconds.");
+                if (DateTime.Now > deadline)
+                {
+                    throw new System.TimeoutException("The parent process " + pid.ToString() + " did not exit within " + seconds.ToString() + " seconds.");
+                }
+                System.Threading.Thread.Sleep(250);
             }
         }
 

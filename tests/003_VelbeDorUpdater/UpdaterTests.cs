@@ -237,5 +237,68 @@ namespace Tests.Updater
             // Under Mono the Windows folder is "": an ordinary path is not taken for it.
             Assert.Equal("/opt/app/x", path("/opt/app/x"));
         }
+
+        [Fact]
+        public void Publish_ReportsSuccessAndFailure_ToTheStatusService()
+        {
+            // buildUrl takes a server name without a port (a ':' marks an IPv6 address), so over
+            // plain HTTP the status service is on port 80.
+            global::VelbeDor.Updater.Properties.Settings.Default["StatusServer"] = "127.0.0.1";
+            global::VelbeDor.Updater.Properties.Settings.Default["StatusSecure"] = false;
+            Controller.ReportBack = true;
+            using (new ServiceStub.ServiceStub(80, _root).Start())
+            {
+                UpdateStatusController.Publish("TestApp", new Version(1, 0), new Version(2, 0), false, true, "log");
+                UpdateStatusController.Publish("TestApp", new Version(1, 0), new Version(2, 0), true, false, "log");
+            }
+            UpdateStatusController.Publish("TestApp", new Version(1, 0), new Version(2, 0), false, true, "log");
+            string[] lines = File.ReadAllLines(Path.Combine(_root, "updates.log"));
+            Assert.Equal(2, lines.Length);
+            Assert.Contains("appName=TestApp; machineName=" + Environment.MachineName + "; fromVersion=1.0; toVersion=2.0; success=true;", lines[0]);
+            Assert.Contains("success=false; osInfo=", lines[1]);
+            Assert.Contains("-Windows Service", lines[1]);
+            Assert.Contains("Unable to report back", Controller.GetLog());
+        }
+
+        [Fact]
+        public void SelfUpdateSteps_ReplaceTheTarget_ThenRestartItWithoutTheSelfUpdateArguments()
+        {
+            string current = Path.Combine(_root, "new.exe"), target = Path.Combine(Installed, "VelbeDorUpdater.exe");
+            // A program that ends at once when restarted: the stub server prints its usage.
+            File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ServiceStub.exe"), current);
+            File.WriteAllText(target, "old updater");
+            Controller.OriginalArgs = new[] { "-SELFUPDATE", Installed, "-COMMAND", "130", "-MIN" };
+            var steps = new RunUpdateController(new VELBEDORUpdaterSettings() { NeedsShutdownTimer = false }, _log, null);
+            Assert.True(steps.preSelfUpdate(current, target));
+            Assert.False(File.Exists(target));
+            Assert.True(steps.selfUpdate(current, target));
+            Assert.False(steps.selfUpdate(current, target));
+            Assert.Equal(File.ReadAllBytes(current), File.ReadAllBytes(target));
+            Assert.True(steps.postSelfUpdate(current, target));
+            Assert.Contains("Restarting " + target + " -MIN -WAIT", Controller.GetLog());
+        }
+
+        class TestService : UpdaterService
+        {
+            public TestService(VELBEDORUpdaterSettings settings) : base(settings) { }
+            public void Command(int command) { OnCustomCommand(command); }
+        }
+
+        [Fact]
+        public void ServiceCommands_RunAnUpdate_AndAnUnknownOneIsIgnored()
+        {
+            var service = new TestService(new VELBEDORUpdaterSettings() { Service = true, NeedsShutdownTimer = false });
+            File.WriteAllText(installed("a.txt"), "1");
+            publish("<file path='{I}/a.txt' action='AddUpdate'/>", "2.0.0.0", "", "a.txt=2");
+            service.Command((int)UpdaterService.CustomCommandEnum.ClarityTaskServer);
+            Assert.Equal("2", File.ReadAllText(installed("a.txt")));
+            publish("<file path='{I}/a.txt' action='AddUpdate'/>", "2.0.0.0", "", "a.txt=3");
+            service.Command((int)UpdaterService.CustomCommandEnum.ClarityHost);
+            Assert.Equal("3", File.ReadAllText(installed("a.txt")));
+            publish("<file path='{I}/a.txt' action='AddUpdate'/>", "2.0.0.0", "", "a.txt=4");
+            service.Command(200);
+            Assert.Equal("3", File.ReadAllText(installed("a.txt")));
+            Assert.Contains("Processed custom command: 200", Controller.GetLog());
+        }
     }
 }
