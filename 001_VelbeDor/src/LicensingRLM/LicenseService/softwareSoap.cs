@@ -277,11 +277,6 @@ namespace VelbeDor.LicensingRLM.LicenseService
     [DataContract(Namespace = "http://www.velbedor.example/software/")]
     public partial class AuthData
     {
-        [DataMember(EmitDefaultValue = false, Order = 0)]
-        public string Product;
-
-        [DataMember(EmitDefaultValue = false, Order = 1)]
-        public string Version;
     }
 
     /// <summary>The answer to Authorize: on success, the licence text to write to the licence file.</summary>
