@@ -154,14 +154,17 @@ namespace Tests.Updater
         [Fact]
         public void Update_VitalFileFailingPartWay_RollsBackReplacedAndAddedFiles()
         {
-            File.WriteAllText(installed("a.txt"), "old");
+            File.WriteAllText(installed("a.txt"), _root);
             File.WriteAllText(installed("blocker"), "a file where a folder is needed");
             publish("<file path='{I}/a.txt' action='AddUpdate'/><file path='{I}/b.txt' action='AddUpdate'/><file path='{I}/blocker/c.txt' action='AddUpdate'/>",
                 "2.0.0.0", "", "a.txt=new", "b.txt=new", "c.txt=new");
             doUpdate();
             Assert.Equal(3, Environment.ExitCode);
-            Assert.Equal("old", File.ReadAllText(installed("a.txt")));
+            Assert.Equal(_root, File.ReadAllText(installed("a.txt")));
             Assert.False(File.Exists(installed("b.txt")));
+            // The backup lies in the run's backup folder in the temp folder.
+            Assert.Contains(Directory.GetDirectories(Path.GetTempPath(), "TestAppBackup*"),
+                d => File.Exists(Path.Combine(d, "a.txt")) && File.ReadAllText(Path.Combine(d, "a.txt")) == _root);
         }
 
         [Fact]

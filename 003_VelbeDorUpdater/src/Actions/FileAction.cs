@@ -158,7 +158,8 @@ namespace VelbeDor.Updater.Actions
 			if (SourcePath.ToUpper().StartsWith(sourceFolder.ToUpper()))
 			{
 				string relPath = SourcePath.Substring(sourceFolder.Length);
-				relPath = relPath.Trim(new char[] { '\\' });
+				// Under Mono the separator is '/': a leading one would root the backup at '/'.
+				relPath = relPath.Trim(new char[] { '\\', System.IO.Path.DirectorySeparatorChar });
 				return System.IO.Path.Combine(backupFolder, relPath);
 			}
 			else
