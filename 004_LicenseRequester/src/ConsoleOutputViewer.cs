@@ -45,8 +45,7 @@ namespace LicenseRequester
             {
                 getFilename();
             }
-            // No newline is appended, so consecutive messages run together on one line in the log.
-            File.AppendAllText(_filename, msg);
+            File.AppendAllText(_filename, msg + Environment.NewLine);
         }
 
         private void getFilename()

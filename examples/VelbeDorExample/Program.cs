@@ -14,7 +14,10 @@ class Program
     {
         LicenseFile lic = LicenseServerUtil.GetLicenseFile(args[0]);
         Console.WriteLine("SERVER: " + lic.ServerLine + " (port " + lic.Port + ")");
-        Console.WriteLine("VENDOR: " + lic.VendorLine + " (options file " + lic.GetOptionsFile() + ")");
+        if (lic.VendorLine != null)
+        {
+            Console.WriteLine("VENDOR: " + lic.VendorLine + " (options file " + lic.GetOptionsFile() + ")");
+        }
         Console.WriteLine("Floating: " + lic.HasFloatingLicenses + ", host based: " + lic.HasHostBasedFeatures() + ", user based: " + lic.HasUserBasedFeatures());
         foreach (var f in lic.Features)
         {

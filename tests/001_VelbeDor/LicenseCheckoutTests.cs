@@ -1,9 +1,12 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using System.Windows.Forms;
 using VelbeDor;
 using VelbeDor.License;
 using VelbeDor.Licensing;
+using VelbeDor.Licensing.UI;
 using Xunit;
 
 namespace Tests.VelbeDor
@@ -41,6 +44,35 @@ namespace Tests.VelbeDor
             Assert.False(handler.Checkout(new[] { "missing", "expired" }, "2.0", _lic));
             Assert.Equal(new[] { -1 }, seen);
             Assert.Equal(new[] { -1, -3 }, handler.ErrorCodes);
+        }
+
+        [Fact]
+        public void MultiModule_RetryInTheWindow_ChecksOutAgain_AndCloseGivesUp()
+        {
+            File.WriteAllText(_lic, "");
+            var shown = new List<string>();
+            var timer = new Timer { Interval = 200 };
+            timer.Tick += (s, e) =>
+            {
+                var win = Application.OpenForms.OfType<LicenseIssueAdvancedWin>().FirstOrDefault();
+                if (win == null || !win.Visible)
+                {
+                    return;
+                }
+                shown.Add(win.Controls.OfType<TextBox>().First().Text);
+                if (shown.Count == 1)
+                {
+                    File.WriteAllText(_lic, "LICENSE velbedor A 2.0 01-jun-2026 uncounted options=extension_a\nLICENSE velbedor B 2.0 permanent uncounted\n");
+                }
+                ((Button)(shown.Count == 1 ? win.AcceptButton : win.CancelButton)).PerformClick();
+            };
+            timer.Start();
+            Assert.False(new LicenseHandlerUI().Checkout(new[] { "A", "B" }, "2.0", _lic));
+            timer.Stop();
+            Assert.Equal(2, shown.Count);
+            Assert.Contains("A v2.0: error -1", shown[0]);
+            Assert.Contains("A v2.0: error -3", shown[1]);
+            Assert.Contains("B v2.0: error -101", shown[1]);
         }
 
         [Fact]

@@ -35,7 +35,7 @@ namespace Tests.LicenseRequester
                 }
             }
             string log = File.ReadAllText(Directory.GetFiles(dir, "VelbeDor_Licensing_*.log")[0]);
-            Assert.Equal("Error: Activation refused: this licence service stand-in accepts no code.Message: Success: False", log);
+            Assert.Equal("Error: Activation refused: this licence service stand-in accepts no code." + Environment.NewLine + "Message: Success: False" + Environment.NewLine, log);
         }
 
         [Fact]

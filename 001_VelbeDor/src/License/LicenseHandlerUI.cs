@@ -379,8 +379,12 @@ namespace VelbeDor.License
 
                             }
                             _licenseErrorWin.ShowDialog();
-                            // Unlike the single-module checkout, the dialog result is ignored
-                            // here: showing it always ends the call with false and never retries.
+                            // OK on the dialog means retry the checkout; any other result ends
+                            // with false.
+                            if (_licenseErrorWin.DialogResult == DialogResult.OK)
+                            {
+                                continue;
+                            }
                             return false;
                         }
                         else
