@@ -135,7 +135,7 @@ namespace Sytatra.Services {
         }
         private void _client_DownloadFileCompleted(object sender, System.ComponentModel.AsyncCompletedEventArgs e) {
             try {
-                if (!File.Exists(_tempFile)) {
+                if (e.Cancelled || e.Error != null || !File.Exists(_tempFile)) {
                     return;
                 }
                 string targetfile = getDownloadedFileName();
@@ -202,7 +202,8 @@ namespace Sytatra.Services {
         }
         private void setServer(string server) {
             _server = server;
-            _statusService.Url = "http://" + server + "/ApplicationStatus.asmx";
+            // HTTPS unless the server names its own scheme, such as http:// for one on this machine.
+            _statusService.Url = (server.Contains("://") ? "" : "https://") + server + "/ApplicationStatus.asmx";
         }
     }
 }

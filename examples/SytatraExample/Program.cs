@@ -4,7 +4,7 @@ using System.Reflection;
 using System.Threading;
 using Sytatra.Services;
 
-// Usage: SytatraExample.exe <server host:port> <app> <installed version> [<app> <installed version> ...]
+// Usage: SytatraExample.exe <server host:port (HTTPS) or http://host:port> <app> <installed version> [<app> <installed version> ...]
 // Checks each app for a newer version, downloads the newer ones twice (Download and DownloadAsync)
 // and submits an error report built from a thrown exception.
 class Program : IApplicationVersionView

@@ -12,7 +12,7 @@ namespace Tests.SytatraServices
     {
         readonly string _folder = Path.Combine(Path.GetTempPath(), "SytatraTests" + Guid.NewGuid().ToString("N"));
         readonly ServiceStub.ServiceStub _stub;
-        string Server { get { return "127.0.0.1:" + _stub.Port; } }
+        string Server { get { return "http://127.0.0.1:" + _stub.Port; } }
 
         public SytatraServicesTests()
         {
@@ -21,8 +21,8 @@ namespace Tests.SytatraServices
             File.WriteAllText(Path.Combine(_folder, "noext"), "package");
             _stub = new ServiceStub.ServiceStub(0, _folder).Start();
             File.WriteAllText(Path.Combine(_folder, "apps.xml"), "<apps>"
-                + "<app name='T_New' version='2.0.0.0' url='http://" + Server + "/pkg.zip' directDownload='true'/>"
-                + "<app name='T_Bad' version='two' url='http://" + Server + "/pkg.zip'/></apps>");
+                + "<app name='T_New' version='2.0.0.0' url='" + Server + "/pkg.zip' directDownload='true'/>"
+                + "<app name='T_Bad' version='two' url='" + Server + "/pkg.zip'/></apps>");
         }
 
         public void Dispose()
@@ -52,6 +52,10 @@ namespace Tests.SytatraServices
             Assert.False(check.IsThereANewVersion("T_New", "2.0.0.0"));
             Assert.False(check.IsThereANewVersion("T_New", "3.0"));
             Assert.False(check.IsItTimeToCheckForUpdate("T_New"));
+            // A server without a scheme is asked over HTTPS, which the plain-HTTP stub cannot answer.
+            var secure = new ApplicationVersionCheck(3) { Server = "127.0.0.1:" + _stub.Port };
+            Assert.False(secure.IsThereANewVersion("T_New", "1.0.0.0"));
+            Assert.NotNull(secure.LastException);
         }
 
         [Fact]
@@ -83,17 +87,19 @@ namespace Tests.SytatraServices
         [InlineData("/pkg.zip?name=Named.zip", "Named.zip")]
         [InlineData("/pkg.zip", "pkg.zip")]
         [InlineData("/noext", "Sytatra.zip")]
-        public void DownloadAsync_NamesFile_FromDisposition_ThenUrlLeaf_ThenDefault(string path, string expected)
+        [InlineData("/missing.zip", null)]
+        public void DownloadAsync_NamesFile_FromDisposition_ThenUrlLeaf_ThenDefault_AndCopiesNoFailedOne(string path, string expected)
         {
             var check = new ApplicationVersionCheck(3) { Server = Server };
-            var version = new ApplicationVersion(new Sytatra.Services.ApplicationStatus.AppVersion { Name = "T", Version = "1.0", Url = "http://" + Server + path });
+            var version = new ApplicationVersion(new Sytatra.Services.ApplicationStatus.AppVersion { Name = "T", Version = "1.0", Url = Server + path });
             string target = Path.Combine(_folder, "out");
             Directory.CreateDirectory(target);
             var done = new ManualResetEvent(false);
             check.WebClient.DownloadFileCompleted += (s, e) => done.Set();
             check.DownloadAsync(version, target);
             Assert.True(done.WaitOne(TimeSpan.FromSeconds(20)));
-            Assert.True(File.Exists(Path.Combine(target, expected)), string.Join(",", Directory.GetFiles(target)));
+            if (expected == null) { Assert.Empty(Directory.GetFiles(target)); }
+            else { Assert.True(File.Exists(Path.Combine(target, expected)), string.Join(",", Directory.GetFiles(target))); }
         }
 
         [Fact]
@@ -101,7 +107,7 @@ namespace Tests.SytatraServices
         {
             CustomerErrorReport.ApplicationName = "SytatraTests" + Guid.NewGuid().ToString("N");
             var report = new CustomerErrorReport(thrown(), Assembly.GetExecutingAssembly());
-            setErrorReportUrl("http://" + Server + "/CustomerErrorReporting.asmx");
+            setErrorReportUrl(Server + "/CustomerErrorReporting.asmx");
             Assert.True(report.Submit());
             Assert.Contains("deepest", File.ReadAllText(Directory.GetFiles(Path.Combine(_folder, "reports")).Single()));
 

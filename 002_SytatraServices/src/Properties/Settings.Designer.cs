@@ -15,7 +15,7 @@ namespace Sytatra.Services.Properties {
         
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
         [global::System.Configuration.ApplicationScopedSettingAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("http://updates.example/software/ApplicationStatus.asmx")]
+        [global::System.Configuration.DefaultSettingValueAttribute("https://updates.example/software/ApplicationStatus.asmx")]
         [global::System.Configuration.SpecialSettingAttribute(global::System.Configuration.SpecialSetting.WebServiceUrl)]
         public string Sytatra_Services_ApplicationStatus_ApplicationStatus {
             get {
