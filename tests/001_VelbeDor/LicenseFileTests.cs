@@ -36,6 +36,10 @@ namespace Tests.VelbeDor
             Assert.Equal(5053, lic.Port);
             Assert.StartsWith("VENDOR velbedor", lic.VendorLine);
             Assert.Equal(new[] { "floating", "nodelocked", "expired", "soon", "later", "ancient" }, lic.Features.Select(f => f.Feature));
+            Assert.Equal("velbedor", lic.Features[0].Vendor);
+            // FEATURE and INCREMENT lines name the feature before the vendor.
+            var increment = LicenseFile.FromString("INCREMENT f1 abc 2.0 permanent uncounted").Features.Single();
+            Assert.Equal(new[] { "f1", "abc" }, new[] { increment.Feature, increment.Vendor });
             Assert.True(lic.HasFloatingLicenses);
             Assert.True(lic.HasHostBasedFeatures());
             Assert.False(lic.HasUserBasedFeatures());
@@ -77,20 +81,25 @@ namespace Tests.VelbeDor
         }
 
         [Theory]
-        [InlineData("SERVER host id", "SERVER host id 6000")]
-        [InlineData("SERVER host id 5053", "SERVER host id 6000")]
-        [InlineData("SERVER host", "SERVER host")]
-        public void UpdatePort_AppendsToThreeTokens_ReplacesTheFourth(string server, string expected)
+        [InlineData("SERVER host id", "SERVER host id 6000", 6000)]
+        [InlineData("SERVER host id 5053", "SERVER host id 6000", 6000)]
+        [InlineData("SERVER host", "SERVER host", -1)]
+        public void UpdatePort_AppendsToThreeTokens_ReplacesTheFourth_AgainOnASecondUpdate(string server, string expected, int port)
         {
             var lic = LicenseFile.FromString(server + "\nVENDOR v\n");
             lic.UpdatePortNumber(6000);
             Assert.StartsWith(expected + "\n", lic.Contents);
+            Assert.Equal(port, lic.Port);
+            lic.UpdatePortNumber(7000);
+            Assert.Equal(expected.Replace("6000", "7000"), lic.ServerLine);
+            Assert.StartsWith(lic.ServerLine + "\n", lic.Contents);
         }
 
         [Fact]
         public void OptionsFile_FromVendorLine_ElseBesideTheLicence()
         {
             Assert.Equal("/opt/velbedor.opt", LicenseFile.FromString(Text).GetOptionsFile());
+            Assert.Equal("/opt/abc.opt", LicenseFile.FromString("VENDOR abc options=/opt/abc.opt port=27001\n").GetOptionsFile());
             string path = Path.GetTempFileName();
             File.WriteAllText(path, "VENDOR abc\n");
             Assert.Equal(Path.Combine(Path.GetDirectoryName(path), "ABC.opt"), new LicenseFile(path).GetOptionsFile());

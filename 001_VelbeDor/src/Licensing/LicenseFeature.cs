@@ -162,14 +162,16 @@ namespace VelbeDor.Licensing
 
         private void parse()
         {
-            // Tokens are positional: type, vendor, feature, version, expiration, count; fewer than
-            // six tokens throws IndexOutOfRangeException.
+            // Tokens are positional: type, then vendor and feature for a LICENSE line but feature and
+            // vendor for FEATURE/INCREMENT/UPGRADE, then version, expiration, count; fewer than six
+            // tokens throws IndexOutOfRangeException.
             var s = simplify(_contents);
             var _split = s.Split(new char[] { ' ' });
 
             _featureType = _split[0];
-            _vendor = _split[1];
-            _feature = _split[2];
+            var _vendorFirst = _featureType.ToUpper() == "LICENSE";
+            _vendor = _split[_vendorFirst ? 1 : 2];
+            _feature = _split[_vendorFirst ? 2 : 1];
             _version = _split[3];
 
             var _exp = _split[4];

@@ -137,13 +137,14 @@ namespace VelbeDor.Licensing
         public string GetOptionsFile()
         {
             // The OPTIONS= search is case-insensitive, but the value is cut from the original line
-            // so its case is kept.
+            // so its case is kept; it ends at the next blank, before a PORT= that may follow.
             string vLine = _vendorLine.ToUpper();
             const string optLblLen = "OPTIONS=";
             if (vLine.Contains("OPTIONS="))
             {
                 int optPos = vLine.IndexOf(optLblLen) + optLblLen.Length;
-                return _vendorLine.Substring(optPos);
+                int optEnd = vLine.IndexOfAny(new char[] { ' ', '\t' }, optPos);
+                return optEnd < 0 ? _vendorLine.Substring(optPos) : _vendorLine.Substring(optPos, optEnd - optPos);
 
             }
             else
@@ -211,8 +212,8 @@ namespace VelbeDor.Licensing
                 }
             }
 
-            // Both the line array and the text are updated so a later parse or Save sees the new
-            // port; _serverLine and Port are not updated.
+            // The line array, the text, _serverLine and Port are all updated, so a later update,
+            // parse or Save sees the new port.
             for (int i = 0; i < _contentLines.Length; i++)
             {
                 if (_contentLines[i] == this._serverLine)
@@ -222,6 +223,11 @@ namespace VelbeDor.Licensing
             }
 
             _contents = _contents.Replace(_serverLine, new_line);
+            _serverLine = new_line;
+            if (s_arr.Length >= 3)
+            {
+                _port = newPort;
+            }
         }
 
 
@@ -350,12 +356,11 @@ namespace VelbeDor.Licensing
                     // any following lines that are neither comments nor new feature lines.
                     while (_readMore == true)
                     {
-                        if (_fullLine.Trim().EndsWith("\\") == true)
+                        // A trailing backslash on the final line has nothing more to join.
+                        if (_fullLine.Trim().EndsWith("\\") == true && i + 1 < _contentLines.Length)
                         {
                             //multi-line entry
                             i++;
-                            // A trailing backslash on the final line would step past the end and
-                            // throw.
                             _fullLine += _contentLines[i];
                         }
                         else
