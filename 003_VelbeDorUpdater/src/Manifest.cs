@@ -417,6 +417,7 @@ namespace VelbeDor.Updater
                                             {
                                                 bRet = true;
                                             }
+                                            rk.Close();
                                         }
                                     }
                                 }

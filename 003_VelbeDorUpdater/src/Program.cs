@@ -63,11 +63,11 @@ namespace VelbeDor.Updater
                 Controller.Location = System.IO.Path.GetDirectoryName(args[0]);
             }
 
-            if (args.Any(a => a.ToUpper() == "-SELFUPDATE"))
+            // -SELFUPDATE takes the target folder from the token after the switch; without one it
+            // is no self-update.
+            if (getFromArgs("-SELFUPDATE", args).Length > 0)
             {
-                // -SELFUPDATE always takes the target folder from args[1], wherever the switch
-                // itself appears.
-                Controller.Location = args[1];
+                Controller.Location = getFromArgs("-SELFUPDATE", args);
                 Controller.ShouldWaitForParent = true; // Always wait for parent when self-updating
                 // Yields the token after "-COMMAND", or "" when the switch is absent.
                 var commandFromService = getFromArgs("-COMMAND", args);
@@ -95,8 +95,8 @@ namespace VelbeDor.Updater
             if (args.Length > 0 && args[0].ToUpper().EndsWith(".ZIP"))
             {
                 // This runs after the -SELFUPDATE block, so when the first argument is a .zip, the
-                // current directory becomes Location.
-                Controller.Location = Environment.CurrentDirectory;
+                // archive's folder becomes Location (the current directory for a bare file name).
+                Controller.Location = System.IO.Path.GetDirectoryName(System.IO.Path.GetFullPath(args[0]));
                 settings.Action = VELBEDORUpdaterSettings.eUpdateAction.Validate;
                 if (args.Any(a => a.ToUpper() == "-UPDATEHASH"))
                     settings.Action = VELBEDORUpdaterSettings.eUpdateAction.ReHash;
@@ -131,7 +131,7 @@ namespace VelbeDor.Updater
         }
         /// <summary>
         /// Matches case-insensitively, so v must be given in upper case. Returns the token after
-        /// the first match, or "" when nothing matches.
+        /// the first match, or "" when nothing matches or nothing follows it.
         /// </summary>
         static string getFromArgs(string v, string[] args)
         {
@@ -139,7 +139,7 @@ namespace VelbeDor.Updater
             foreach(var a in args)
             {
                 if (a.ToUpper() == v)
-                    return args[i + 1];
+                    return i + 1 < args.Length ? args[i + 1] : "";
                 i++;
             }
             return "";

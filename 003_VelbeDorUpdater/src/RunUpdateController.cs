@@ -74,10 +74,10 @@ namespace VelbeDor.Updater
                             Thread.Sleep(5000);
                         }
                     }
-                    catch (Exception ex)
+                    catch (Exception ex) when (!(ex is System.TimeoutException))
                     {
-                        // Every exception from the wait, timeouts included, is caught here, so the
-                        // update carries on anyway.
+                        // Every other exception from the wait is caught here, so the update carries
+                        // on anyway; a timeout goes to its own handler below and stops the update.
                         logger.AddToLog("Unable to wait for parent!" + ex.ToString(), false);
                     }
                 }
@@ -95,8 +95,10 @@ namespace VelbeDor.Updater
                         Controller.AddToLog("In Process for -SELFUPDATE on " + Controller.Location + " from " + Assembly.GetExecutingAssembly().Location);
                         // Delete the old copy of the updater.
                         if (!preSelfUpdate(current, newPath)) break;
-                        // We've deleted the file, now we write the file to disk.
-                        selfUpdate(current, newPath);
+                        // We've deleted the file, now we write the file to disk. A failed copy is a
+                        // failed update, so that nothing restarts a missing updater.
+                        if (!selfUpdate(current, newPath))
+                            throw new IOException("Unable to copy " + current + " to " + newPath + " for self update.");
                         // With the updater written to disk, do we restart ourselves or restart the updater service to complete the cleanup/restart
                         postSelfUpdate(current, newPath);
                         break;

@@ -13,6 +13,7 @@ namespace VelbeDor.Updater
     {
         internal static void Publish(string appName, Version fromVersion, Version toVersion, bool isService, bool success, string log)
         {
+            ApplicationStatusSoapClient client = null;
             try
             {
                 // ReportBack comes from application settings in Main.
@@ -22,16 +23,21 @@ namespace VelbeDor.Updater
                 }
                 Controller.AddToLog("Reporting " + (success ? "success" : "failure"));
                 EndpointAddress toEndpoint = new EndpointAddress(buildUrl(Properties.Settings.Default.StatusServer, Properties.Settings.Default.StatusSecure));
-                var client = new ApplicationStatusSoapClient(getBasicHttpBinding(Properties.Settings.Default.StatusSecure), toEndpoint);
+                client = new ApplicationStatusSoapClient(getBasicHttpBinding(Properties.Settings.Default.StatusSecure), toEndpoint);
                 // Built from the OS version, then "(domain/user)", with "-Windows Service"
                 // appended for service runs.
                 var oss = Environment.OSVersion.ToString() + "(" + Environment.UserDomainName + "/" + Environment.UserName + ")";
                 if (isService)
                     oss += "-Windows Service";
-                client.SendUpdateInformation(appName, Environment.MachineName, fromVersion.ToString(), toVersion.ToString(), success, oss, Controller.GetLog());
+                client.SendUpdateInformation(appName, Environment.MachineName, fromVersion.ToString(), toVersion.ToString(), success, oss, log);
+                client.Close();
             }
             catch (Exception ex)
             {
+                if (client != null)
+                {
+                    client.Abort();
+                }
                 Controller.AddToLog("Unable to report back to VelbeDor about update result " + ex.Message);
             }
         }

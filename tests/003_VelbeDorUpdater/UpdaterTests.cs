@@ -168,6 +168,19 @@ namespace Tests.Updater
         }
 
         [Fact]
+        public void Update_StopsWithCode1_WhenTheParentOutlivesTheWait()
+        {
+            File.WriteAllText(installed("a.txt"), "old");
+            publish("<file path='{I}/a.txt' action='AddUpdate'/>", "2.0.0.0", "", "a.txt=new");
+            // The test host's parent runs on.
+            Controller.ShouldWaitForParent = true;
+            Controller.ParentWaitTime = 1;
+            doUpdate();
+            Assert.Equal(1, Environment.ExitCode);
+            Assert.Equal("old", File.ReadAllText(installed("a.txt")));
+        }
+
+        [Fact]
         public void Update_StopsBeforeAnyChange_WhileAListedProcessRuns()
         {
             File.WriteAllText(installed("a.txt"), "old");
@@ -239,6 +252,10 @@ namespace Tests.Updater
             Assert.Equal("/srv/data/b.txt", path("%UPDATER_TEST_DIR%/b.txt"));
             // Under Mono the Windows folder is "": an ordinary path is not taken for it.
             Assert.Equal("/opt/app/x", path("/opt/app/x"));
+            // A package on a share keeps its leading backslashes.
+            var shared = FileAction.CreateFromXML(XElement.Parse("<file path='/opt/app/a.txt' action='AddUpdate'/>"));
+            shared.UpdateSourceLocation(@"\\server\share\pkg\");
+            Assert.StartsWith(@"\\server\share\pkg", shared.SourcePath);
         }
 
         [Fact]
@@ -279,6 +296,59 @@ namespace Tests.Updater
             Assert.Equal(File.ReadAllBytes(current), File.ReadAllBytes(target));
             Assert.True(steps.postSelfUpdate(current, target));
             Assert.Contains("Restarting " + target + " -MIN -WAIT", Controller.GetLog());
+
+            // A copy that fails (here into a missing folder) is a failed update that restarts nothing.
+            Controller.Location = Path.Combine(_root, "missing");
+            doUpdate(VELBEDORUpdaterSettings.eUpdateAction.SelfUpdate);
+            Assert.Equal(3, Environment.ExitCode);
+            Assert.DoesNotContain("Restarting " + Controller.Location, Controller.GetLog());
+        }
+
+        /// <summary>
+        /// Installs the updater with a .config for TestApp at Release, runs it from folder with
+        /// these arguments, and returns its exit code (-1 when it did not end within a minute).
+        /// </summary>
+        int runInstalledUpdater(string folder, string args)
+        {
+            string bin = AppDomain.CurrentDomain.BaseDirectory, updater = installed("VelbeDorUpdater.exe");
+            File.Copy(Path.Combine(bin, "VelbeDorUpdater.exe"), updater, true);
+            File.Copy(Path.Combine(bin, "DotNetZip.dll"), installed("DotNetZip.dll"), true);
+            var config = XDocument.Load(Path.Combine(bin, "VelbeDorUpdater.exe.config"));
+            foreach (var setting in config.Descendants("setting"))
+            {
+                string name = (string)setting.Attribute("name");
+                if (name == "ApplicationName") { setting.Element("value").Value = "TestApp"; }
+                if (name == "UpdateLocation") { setting.Element("value").Value = Release; }
+            }
+            config.Save(updater + ".config");
+            using (var run = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("mono", "\"" + updater + "\" " + args) { UseShellExecute = false, WorkingDirectory = folder }))
+            {
+                if (run.WaitForExit(60000)) { return run.ExitCode; }
+                run.Kill();
+                return -1;
+            }
+        }
+
+        [Fact]
+        public void UpdateHash_OfAnArchiveOutsideTheCurrentFolder_RehashesTheArchivesRelease()
+        {
+            publish("<file path='{I}/a.txt' action='AddUpdate'/>", "2.0.0.0", "0", "a.txt=a");
+            string zip = Path.Combine(Release, "App.zip");
+            Assert.Equal(0, runInstalledUpdater(_root, "\"" + zip + "\" -UPDATEHASH -AUTOCLOSE"));
+            Assert.Equal(Controller.CalculateHash(zip), (string)XDocument.Load(Path.Combine(Release, "TestApp.xml")).Root.Attribute("hash"));
+        }
+
+        [Fact]
+        public void Update_ScriptRecordingMuchErrorOutput_EndsAndTheUpdateGoesOn()
+        {
+            // A shell script (the zip would lose its run bit, so it lies outside the package).
+            string script = Path.Combine(_root, "noisy.sh");
+            File.WriteAllText(script, "#!/bin/sh\nyes 0123456789012345678901234567890123456789012345678901234567890123456789 | head -n 1500 >&2\necho done\n");
+            System.Diagnostics.Process.Start("chmod", "+x " + script).WaitForExit();
+            File.WriteAllText(installed("a.txt"), "old");
+            publish("<script script='" + script + "' timing='Before' RecordOutput='true'/><file path='{I}/a.txt' action='AddUpdate'/>", "2.0.0.0", "", "a.txt=new");
+            Assert.Equal(0, runInstalledUpdater(Installed, "-AUTOCLOSE"));
+            Assert.Equal("new", File.ReadAllText(installed("a.txt")));
         }
 
         class TestService : UpdaterService

@@ -148,7 +148,8 @@ namespace VelbeDor.Updater.Actions
 
 		internal void UpdateSourceLocation(string location)
         {
-			string tmpLocation = location.Trim(new char[] { '\\' });
+			// Only a trailing backslash goes: the leading ones of a share (\\server\share) stay.
+			string tmpLocation = location.TrimEnd(new char[] { '\\' });
 			this.SourcePath = System.IO.Path.Combine(tmpLocation, this.SourcePath);
 		}
 

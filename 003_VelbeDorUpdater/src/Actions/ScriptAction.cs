@@ -73,7 +73,7 @@ namespace VelbeDor.Updater.Actions
         internal void Validate(Manifest mf)
         {
             //some actions will infer the full path
-            string testPath = System.IO.Path.Combine(mf.Location.Trim(new char[] {'\\'}), this.SourcePath);
+            string testPath = System.IO.Path.Combine(mf.Location.TrimEnd(new char[] {'\\'}), this.SourcePath);
             testPath = UpdateAction.replaceTokens(testPath);
 
             if (!File.Exists(testPath))
@@ -148,9 +148,10 @@ namespace VelbeDor.Updater.Actions
                         }
                         else
                         {
+                            Process started;
                             try
                             {
-                                Process.GetProcessById(processId);
+                                started = Process.GetProcessById(processId);
                                 if (processId > 0)
                                 {
                                     doDefaultLaunch = false;
@@ -160,12 +161,10 @@ namespace VelbeDor.Updater.Actions
                             {
                                 Controller.AddToLog("Warn:  Process " + processId.ToString() + " launched but was not found directly after.  The process might have quickly closed.");
                                 doDefaultLaunch = false;
-                            }
-                            if (!doDefaultLaunch)
-                            {
                                 return true;
                             }
-                            using (Process p2 = Process.GetProcessById(processId))
+                            // The process found is waited for, up to 20 seconds, like the default launch.
+                            using (Process p2 = started)
                             {
                                 if (p2 != null && processId > 0)
                                 {
@@ -215,12 +214,14 @@ namespace VelbeDor.Updater.Actions
 
                     if (RecordOutput)
                     {
+                        // Standard error is read alongside, so that neither pipe fills and blocks the script.
+                        var errorRead = p.StandardError.ReadToEndAsync();
                         string outputText = p.StandardOutput.ReadToEnd();
                         if (!String.IsNullOrEmpty(outputText))
                         {
                             Controller.AddToLog("  Output: " + outputText);
                         }
-                        string errorText = p.StandardError.ReadToEnd();
+                        string errorText = errorRead.Result;
                         if (!String.IsNullOrEmpty(errorText))
                         {
                             Controller.AddToLog("  Error: " + errorText);

@@ -74,7 +74,10 @@ namespace VelbeDor.Updater.Actions
             int waitForVal = 30;
             if (waitFor != null)
             {
-                Int32.TryParse(waitFor.Value, out waitForVal);
+                if (!Int32.TryParse(waitFor.Value, out waitForVal))
+                {
+                    waitForVal = 30;
+                }
             }
 
             return new ServiceAction()
@@ -143,7 +146,7 @@ namespace VelbeDor.Updater.Actions
                 }
                 if (this.ServiceActionType == ServiceActionEnum.Start)
                 {
-                    if (scSvc.Status != ServiceControllerStatus.StartPending ||
+                    if (scSvc.Status != ServiceControllerStatus.StartPending &&
                         scSvc.Status != ServiceControllerStatus.Running)
                     {
                         this.ShouldExecute = true;

@@ -74,7 +74,7 @@ namespace VelbeDor.Updater.Actions
 		private static string parseRegistry(string input)
 		{
 			Logger.WriteLine("  Looking for: " + input);
-			Regex regVal = new Regex(@"\[RegSearch:(.+):(.+):(.+)\]", RegexOptions.IgnoreCase);
+			Regex regVal = new Regex(@"\[RegSearch:([^:\]]+):([^:\]]+):([^\]]+)\]", RegexOptions.IgnoreCase);
 			MatchCollection mc = regVal.Matches(input);
 			if (mc.Count > 0)
 			{
@@ -157,6 +157,7 @@ namespace VelbeDor.Updater.Actions
 							string v = actualVal.ToString();
 							finalInput = finalInput.Replace(tokenFind, v);
 						}
+						key.Close();
 					}
 				}
 			}
@@ -201,6 +202,7 @@ namespace VelbeDor.Updater.Actions
 						}
 					}
 				}
+				key.Close();
 
 			}
 			catch
