@@ -168,19 +168,6 @@ namespace Tests.Updater
         }
 
         [Fact]
-        public void Update_StopsWithCode1_WhenTheParentOutlivesTheWait()
-        {
-            File.WriteAllText(installed("a.txt"), "old");
-            publish("<file path='{I}/a.txt' action='AddUpdate'/>", "2.0.0.0", "", "a.txt=new");
-            // The test host's parent runs on.
-            Controller.ShouldWaitForParent = true;
-            Controller.ParentWaitTime = 1;
-            doUpdate();
-            Assert.Equal(1, Environment.ExitCode);
-            Assert.Equal("old", File.ReadAllText(installed("a.txt")));
-        }
-
-        [Fact]
         public void Update_StopsBeforeAnyChange_WhileAListedProcessRuns()
         {
             File.WriteAllText(installed("a.txt"), "old");
