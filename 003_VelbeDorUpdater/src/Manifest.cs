@@ -358,7 +358,7 @@ namespace VelbeDor.Updater
             {
                 
                 bool bPass = passesCondition(p);
-                Logger.WriteLine(" => Condition " + p?.ToString() + " Result: " + bPass.ToString());
+                Logger.WriteLine(" => Condition " + p.ToString() + " Result: " + bPass.ToString());
                 return bPass;
             }
             return true;
@@ -389,14 +389,14 @@ namespace VelbeDor.Updater
                             {
                                 var action = parent.Attributes("action").FirstOrDefault();
                                 var keyName = parent.Attributes("key").FirstOrDefault();
-                                var keyType = parent.Attributes("root").FirstOrDefault();
-                                var check = parent.Attributes("value").FirstOrDefault();
-                                if (action != null && keyName != null && keyType != null)
+                                var root = parent.Attributes("root").FirstOrDefault();
+                                var valueName = parent.Attributes("value").FirstOrDefault();
+                                if (action != null && keyName != null && root != null)
                                 {
                                     if (action.Value.ToUpper() == "EXISTS")
                                     {
                                         Microsoft.Win32.RegistryKey rk;
-                                        if (keyType.Value.ToUpper() == "HKLM")
+                                        if (root.Value.ToUpper() == "HKLM")
                                         {
                                             rk = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(keyName.Value);
                                         }
@@ -406,9 +406,9 @@ namespace VelbeDor.Updater
                                         }
                                         if (rk != null)
                                         {
-                                            if (check != null)
+                                            if (valueName != null)
                                             {
-                                                if (rk.GetValue(check.Value) != null)
+                                                if (rk.GetValue(valueName.Value) != null)
                                                 {
                                                     bRet = true;
                                                 }

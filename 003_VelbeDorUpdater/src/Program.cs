@@ -130,15 +130,15 @@ namespace VelbeDor.Updater
             return _ExitCode;
         }
         /// <summary>
-        /// Matches case-insensitively, so v must be given in upper case. Returns the token after
+        /// Matches case-insensitively, so name must be given in upper case. Returns the token after
         /// the first match, or "" when nothing matches or nothing follows it.
         /// </summary>
-        static string getFromArgs(string v, string[] args)
+        static string getFromArgs(string name, string[] args)
         {
             int i = 0;
             foreach(var a in args)
             {
-                if (a.ToUpper() == v)
+                if (a.ToUpper() == name)
                     return i + 1 < args.Length ? args[i + 1] : "";
                 i++;
             }

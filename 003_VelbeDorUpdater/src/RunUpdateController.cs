@@ -267,12 +267,12 @@ namespace VelbeDor.Updater
                 else
                 {
                     logger.AddToLog("NOTE: Current user is already elevated?", false);
-                    var state = "The update application was not authorized to make these changes to your software, despite having elevated permissions. This may mean that files are in use.";
-                    logger.AddToLog(state, false);
+                    var message = "The update application was not authorized to make these changes to your software, despite having elevated permissions. This may mean that files are in use.";
+                    logger.AddToLog(message, false);
                     if (IsViewableForm)
                     {
-                        logger.AddToLog(state,false);
-                        MessageBox.Show(state, "Unauthorized Access Exception", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                        logger.AddToLog(message,false);
+                        MessageBox.Show(message, "Unauthorized Access Exception", MessageBoxButtons.OK, MessageBoxIcon.Error);
                     }
                     Controller.Rollback();
                     UpdateStatusController.Publish(Controller.AppName, old_version, new_version, _settings.Service, false, Controller.GetLog());
@@ -396,9 +396,9 @@ namespace VelbeDor.Updater
                         controller.ExecuteCommand((int)_settings.CommandFromTaskTray);
                     }
                 }
-                catch (Exception tex)
+                catch (Exception ex)
                 {
-                    Controller.AddToLog("Unable to pass command to Upgrader Service " + tex.Message + ". Try with old service name");
+                    Controller.AddToLog("Unable to pass command to Upgrader Service " + ex.Message + ". Try with old service name");
                     var oldController = new ServiceController("VELBEDORUpdaterService");
                     try
                     {
@@ -409,10 +409,10 @@ namespace VelbeDor.Updater
                             oldController.ExecuteCommand((int)_settings.CommandFromTaskTray);
                         }
                     }
-                    catch (Exception otex)
+                    catch (Exception oldEx)
                     {
                         // Nothing more you can do
-                        Controller.AddToLog("Unable to pass command to Upgrader Service " + otex.Message);
+                        Controller.AddToLog("Unable to pass command to Upgrader Service " + oldEx.Message);
                     }
                 }
             }

@@ -26,10 +26,10 @@ namespace VelbeDor.Updater
                 client = new ApplicationStatusSoapClient(getBasicHttpBinding(Properties.Settings.Default.StatusSecure), toEndpoint);
                 // Built from the OS version, then "(domain/user)", with "-Windows Service"
                 // appended for service runs.
-                var oss = Environment.OSVersion.ToString() + "(" + Environment.UserDomainName + "/" + Environment.UserName + ")";
+                var osInfo = Environment.OSVersion.ToString() + "(" + Environment.UserDomainName + "/" + Environment.UserName + ")";
                 if (isService)
-                    oss += "-Windows Service";
-                client.SendUpdateInformation(appName, Environment.MachineName, fromVersion.ToString(), toVersion.ToString(), success, oss, log);
+                    osInfo += "-Windows Service";
+                client.SendUpdateInformation(appName, Environment.MachineName, fromVersion.ToString(), toVersion.ToString(), success, osInfo, log);
                 client.Close();
             }
             catch (Exception ex)

@@ -173,9 +173,8 @@ namespace VelbeDor.Updater.Actions
 		{
 			try
 			{
-				string lvSourceFilename = System.IO.Path.GetFileName(SourcePath);
-				string myFile = System.IO.Path.GetFileName(Assembly.GetExecutingAssembly().Location);
-				if (lvSourceFilename.ToUpper() == myFile.ToUpper())
+				string sourceFilename = System.IO.Path.GetFileName(SourcePath);
+				if (sourceFilename.ToUpper() == _UpdaterFilename.ToUpper())
 				{
 					Controller.AddToLog("Detected a replacement of the updater. Queued.");
 					Controller.QueueSelfUpdate(SourcePath);
@@ -229,10 +228,10 @@ namespace VelbeDor.Updater.Actions
 				Controller.AddToLog("Error updating file", uae);
 				throw;
 			}
-			catch (Exception soe)
+			catch (Exception ex)
 			{
 				this.IsExecuted = false;
-				Controller.AddToLog("Error updating file", soe);
+				Controller.AddToLog("Error updating file", ex);
 				if (IsVital)
 				{
 					throw;

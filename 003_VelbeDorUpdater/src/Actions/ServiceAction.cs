@@ -160,9 +160,9 @@ namespace VelbeDor.Updater.Actions
                     }
                 }
             }
-            catch (Exception dx)
+            catch (Exception ex)
             {
-                Controller.AddToLog("The " + ServiceName + " service has errors. Details: " + dx.Message, true);
+                Controller.AddToLog("The " + ServiceName + " service has errors. Details: " + ex.Message, true);
                 if (!IsVital)
                 {
                     this.ShouldExecute = false;
@@ -181,9 +181,9 @@ namespace VelbeDor.Updater.Actions
                 Controller.AddToLog("The " + ServiceName + " service status is: " + scSvc.Status.ToString()
                     + " will wait for " + WaitForServiceTime.ToString(), true);
             }
-            catch (Exception soe)
+            catch (Exception ex)
             {
-                Controller.AddToLog("ERROR working with service " + ServiceName + " Exception: " + soe.GetType().Name + ": " + soe.Message, true);
+                Controller.AddToLog("ERROR working with service " + ServiceName + " Exception: " + ex.GetType().Name + ": " + ex.Message, true);
                 success = false;
             }
             if (Timing == ServiceTimingEnum.After && RespectState && ServiceActionType == ServiceActionEnum.Start && this._statusOnStartOfRun == ServiceControllerStatus.Stopped)
@@ -203,11 +203,11 @@ namespace VelbeDor.Updater.Actions
                     }
                 }
             }
-            catch (Exception sex1)
+            catch (Exception startEx)
             {
-                TimeSpan spn = DateTime.Now - startTime;
-                Controller.AddToLog(String.Format("Error Starting Service: {0} after {1}. Details: {2}", ServiceName, spn, sex1.Message), true);
-                return this.IsVital ? false : true;
+                TimeSpan elapsed = DateTime.Now - startTime;
+                Controller.AddToLog(String.Format("Error Starting Service: {0} after {1}. Details: {2}", ServiceName, elapsed, startEx.Message), true);
+                return !this.IsVital;
             }
             try
             {
@@ -221,11 +221,11 @@ namespace VelbeDor.Updater.Actions
                     }
                 }
             }
-            catch (Exception sex2)
+            catch (Exception stopEx)
             {
-                TimeSpan spn = DateTime.Now - startTime;
-                Controller.AddToLog(String.Format("Error Stopping Service: {0} after waiting {1}. Details: {2}", ServiceName, spn, sex2.Message), true);
-                return this.IsVital ? false : true;
+                TimeSpan elapsed = DateTime.Now - startTime;
+                Controller.AddToLog(String.Format("Error Stopping Service: {0} after waiting {1}. Details: {2}", ServiceName, elapsed, stopEx.Message), true);
+                return !this.IsVital;
             }
             return success;
         }
