@@ -1,5 +1,4 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.Text;
 
@@ -29,7 +28,6 @@ namespace VelbeDor.Updater
             {
                 _Filename = getFilename();
             }
-            var p = Process.GetCurrentProcess();
             File.AppendAllText(_Filename, msg + Environment.NewLine);
         }
 

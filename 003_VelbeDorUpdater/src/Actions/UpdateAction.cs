@@ -154,8 +154,7 @@ namespace VelbeDor.Updater.Actions
 						}
 						else
 						{
-							string v = actualVal.ToString();
-							finalInput = finalInput.Replace(tokenFind, v);
+							finalInput = finalInput.Replace(tokenFind, actualVal.ToString());
 						}
 						key.Close();
 					}
