@@ -82,11 +82,10 @@ namespace Sytatra.Services {
         }
         public void DownloadAsync(ApplicationVersion appVersion, string folder) {
             _targetFolder = folder;
-            Uri uri = new Uri(appVersion.URL);
-            _uri = uri;
+            _uri = new Uri(appVersion.URL);
             _tempFile = Path.GetTempFileName();
             if (_view != null) { _view.ShowMessage("Downloading " + appVersion.Name + " to " + _tempFile, "info"); }
-            _client.DownloadFileAsync(uri, _tempFile);
+            _client.DownloadFileAsync(_uri, _tempFile);
         }
         public void CancelDownload() { _client.CancelAsync(); }
 
@@ -127,8 +126,7 @@ namespace Sytatra.Services {
                 string filepath = getFileName(appName);
                 if (!System.IO.File.Exists(filepath)) { return DateTime.MinValue; }
                 string text = System.IO.File.ReadAllText(filepath, System.Text.Encoding.UTF8);
-                DateTime dt = DateTime.Parse(text);
-                return dt;
+                return DateTime.Parse(text);
             }
             catch { }
             return DateTime.MinValue;
@@ -164,11 +162,11 @@ namespace Sytatra.Services {
             }
             catch { }
             // try to get a filename from the URL
-            string name1;
+            string urlFileName;
             try {
-                name1 = leafName(_uri.Segments[_uri.Segments.Length - 1]);
-                if (name1 != null && name1.Contains(".")) {
-                    return name1;
+                urlFileName = leafName(_uri.Segments[_uri.Segments.Length - 1]);
+                if (urlFileName != null && urlFileName.Contains(".")) {
+                    return urlFileName;
                 }
             }
             catch { }
@@ -186,7 +184,7 @@ namespace Sytatra.Services {
         }
 
         private string getFileName(string appName) {
-            string lad = System.Environment.GetFolderPath(System.Environment.SpecialFolder.LocalApplicationData);
+            string localAppData = System.Environment.GetFolderPath(System.Environment.SpecialFolder.LocalApplicationData);
             string app = appName;
             app = app.Replace(":", "_");
             app = app.Replace("/", "_");
@@ -197,8 +195,7 @@ namespace Sytatra.Services {
             app = app.Replace(">", "_");
             app = app.Replace("<", "_");
             app = app.Replace("\"", "_");
-            string fname = Path.Combine(lad, app);
-            return fname;
+            return Path.Combine(localAppData, app);
         }
         private void setServer(string server) {
             _server = server;
