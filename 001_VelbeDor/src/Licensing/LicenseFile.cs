@@ -139,10 +139,10 @@ namespace VelbeDor.Licensing
             // The OPTIONS= search is case-insensitive, but the value is cut from the original line
             // so its case is kept; it ends at the next blank, before a PORT= that may follow.
             string vLine = _vendorLine.ToUpper();
-            const string optLblLen = "OPTIONS=";
-            if (vLine.Contains("OPTIONS="))
+            const string optionsLabel = "OPTIONS=";
+            if (vLine.Contains(optionsLabel))
             {
-                int optPos = vLine.IndexOf(optLblLen) + optLblLen.Length;
+                int optPos = vLine.IndexOf(optionsLabel) + optionsLabel.Length;
                 int optEnd = vLine.IndexOfAny(new char[] { ' ', '\t' }, optPos);
                 return optEnd < 0 ? _vendorLine.Substring(optPos) : _vendorLine.Substring(optPos, optEnd - optPos);
 
